@@ -43,6 +43,16 @@ namespace WELVAVEX.Utilities.ScanWin.Data_Store
         public Nullable<bool> MS_Shared_Computer_Licensing { get; set; }
         public string Parent_Host { get; set; }
         public Nullable<bool> Is_Enabled { get; set; }
+        public string PC_Name { get; set; }
+        public string Manufacturer { get; set; }
+        public string OS_Name { get; set; }
+        public string OS_Version { get; set; }
+        public string Architecture { get; set; }
+        public string Last_Boot_Up_Time { get; set; }
+        public string Last_Logged_on_User { get; set; }
+        public string Collected_Date { get; set; }
+        public string Agent_Version { get; set; }
+        public string Node_ID { get; set; }
 
     }
 }

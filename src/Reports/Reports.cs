@@ -100,62 +100,6 @@ namespace WELVAVEX.Utilities.ScanWin.Data_Store
             return null;
         }
 
-        /// <summary>
-        ///     Saves Files collection to a directory
-        /// </summary>
-        /// <param name="path">Directory that receives one folder per computer</param>
-        public void SaveCollectedFiles(string path)
-        {
-            var computers = _datastore.Computers;
-            try
-            {
-                _logger.LogMessage(LogTo.Console, MessageLevel.Verbose, "WMI_Inventory",
-                    $"Saving Collected Files to: {path}");
-                foreach (var computer in computers.Where(w => w.Files != null && w.Files.Any()))
-                {
-                    var computerPath = Path.Combine(path, computer.Name);
-                    if (!IsInsideFolder(path, computerPath))
-                    {
-                        _logger.LogMessage(LogTo.Console, MessageLevel.Warning, "WMI_Inventory",
-                            $"Skipping collected files for computer name: {computer.Name}");
-                        continue;
-                    }
-                    var counter = 1;
-                    foreach (var f in computer.Files.OrderBy(o => o.Description).ThenBy(o => o.FileName))
-                    {
-                        if (f.FileContents == null) continue;
-                        if (!Directory.Exists(computerPath)) Directory.CreateDirectory(computerPath);
-                        var filePath = Path.Combine(computerPath, string.Format("File{0}-{1}", counter++, f.Description?.Replace(" ", "")));
-                        var targetFile = Path.Combine(filePath, f.FileName);
-                        if (!IsInsideFolder(computerPath, filePath) || !IsInsideFolder(filePath, targetFile))
-                        {
-                            _logger.LogMessage(LogTo.Console, MessageLevel.Warning, "WMI_Inventory",
-                                $"Skipping collected file {f.FileName} from {computer.Name}");
-                            continue;
-                        }
-                        if (!Directory.Exists(filePath)) Directory.CreateDirectory(filePath);
-                        if (f.FileContents.GetType() == typeof(string))
-                            File.WriteAllText(targetFile, f.FileContents as string);
-                        else
-                            File.WriteAllBytes(targetFile, f.FileContents as byte[]);
-                    }
-                }
-            }
-            catch (Exception ex)
-            {
-                _logger.LogMessage(LogTo.Console, MessageLevel.Error, "WMI_Inventory",
-                    $"Error saving Files Report: {ex.Message}");
-            }
-        }
-
-        private static bool IsInsideFolder(string baseFolder, string candidate)
-        {
-            var basePath = Path.GetFullPath(string.IsNullOrEmpty(baseFolder) ? "." : baseFolder)
-                .TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar;
-            var fullPath = Path.GetFullPath(candidate);
-            return fullPath.StartsWith(basePath, StringComparison.OrdinalIgnoreCase);
-        }
-
         private List<string> GetPublishersFromSerialNumbers()
         {
             var computers = _datastore.Computers;

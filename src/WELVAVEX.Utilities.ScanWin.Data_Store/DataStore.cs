@@ -149,6 +149,141 @@ namespace WELVAVEX.Utilities.ScanWin.Data_Store
         /// </summary>
         [System.ComponentModel.Description("Bundle_Code")]
         public string Bundle_Code { get; set; }
+
+        /// <summary>   //Autodesk_Product_Code
+        /// </summary>
+        [System.ComponentModel.Description("Autodesk_Product_Code")]
+        public string Autodesk_Product_Code { get; set; }
+
+        /// <summary>   //License_Path
+        /// </summary>
+        [System.ComponentModel.Description("License_Path")]
+        public string License_Path { get; set; }
+
+        /// <summary>   //License_Server
+        /// </summary>
+        [System.ComponentModel.Description("License_Server")]
+        public string License_Server { get; set; }
+
+        /// <summary>   //License_Type
+        /// </summary>
+        [System.ComponentModel.Description("License_Type")]
+        public string License_Type { get; set; }
+
+        /// <summary>   //Product_Version
+        /// </summary>
+        [System.ComponentModel.Description("Product_Version")]
+        public string Product_Version { get; set; }
+
+        /// <summary>   //License_Expiration_Date
+        /// </summary>
+        [System.ComponentModel.Description("License_Expiration_Date")]
+        public string License_Expiration_Date { get; set; }
+
+        /// <summary>   //Log_File
+        /// </summary>
+        [System.ComponentModel.Description("Log_File")]
+        public string Log_File { get; set; }
+
+        /// <summary>   //Service_Report_Serial
+        /// </summary>
+        [System.ComponentModel.Description("Service_Report_Serial")]
+        public string Service_Report_Serial { get; set; }
+
+        /// <summary>   //Service_Report_Type
+        /// </summary>
+        [System.ComponentModel.Description("Service_Report_Type")]
+        public string Service_Report_Type { get; set; }
+
+        /// <summary>   //Sold_To_Sub_Account_License
+        /// </summary>
+        [System.ComponentModel.Description("Sold_To_Sub_Account_License")]
+        public string Sold_To_Sub_Account_License { get; set; }
+
+        /// <summary>   //License_Date
+        /// </summary>
+        [System.ComponentModel.Description("License_Date")]
+        public string License_Date { get; set; }
+
+        /// <summary>   //Updates_Installed
+        /// </summary>
+        [System.ComponentModel.Description("Updates_Installed")]
+        public string Updates_Installed { get; set; }
+
+        /// <summary>   //Product_Name
+        /// </summary>
+        [System.ComponentModel.Description("Product_Name")]
+        public string Product_Name { get; set; }
+
+        /// <summary>   //Last_Updated
+        /// </summary>
+        [System.ComponentModel.Description("Last_Updated")]
+        public string Last_Updated { get; set; }
+
+        /// <summary>   //WMI_Serial_Product_Name
+        /// </summary>
+        [System.ComponentModel.Description("WMI_Serial_Product_Name")]
+        public string WMI_Serial_Product_Name { get; set; }
+
+        /// <summary>   //WMI_Serials
+        /// </summary>
+        [System.ComponentModel.Description("WMI_Serials")]
+        public string WMI_Serials { get; set; }
+
+        /// <summary>   //WMI_Serial_Version
+        /// </summary>
+        [System.ComponentModel.Description("WMI_Serial_Version")]
+        public string WMI_Serial_Version { get; set; }
+
+        /// <summary>   //NL_Type
+        /// </summary>
+        [System.ComponentModel.Description("NL_Type")]
+        public string NL_Type { get; set; }
+
+        /// <summary>   //File_Type
+        /// </summary>
+        [System.ComponentModel.Description("File_Type")]
+        public string File_Type { get; set; }
+
+        /// <summary>   //File_Path
+        /// </summary>
+        [System.ComponentModel.Description("File_Path")]
+        public string File_Path { get; set; }
+
+        /// <summary>   //File_Name
+        /// </summary>
+        [System.ComponentModel.Description("File_Name")]
+        public string File_Name { get; set; }
+
+        /// <summary>   //File_Size
+        /// </summary>
+        [System.ComponentModel.Description("File_Size")]
+        public string File_Size { get; set; }
+
+        /// <summary>   //File_Created_Date
+        /// </summary>
+        [System.ComponentModel.Description("File_Created_Date")]
+        public string File_Created_Date { get; set; }
+
+        /// <summary>   //File_Modified_Date
+        /// </summary>
+        [System.ComponentModel.Description("File_Modified_Date")]
+        public string File_Modified_Date { get; set; }
+
+        /// <summary>   //NL_Product
+        /// </summary>
+        [System.ComponentModel.Description("NL_Product")]
+        public string NL_Product { get; set; }
+
+        /// <summary>   //NL_Version
+        /// </summary>
+        [System.ComponentModel.Description("NL_Version")]
+        public string NL_Version { get; set; }
+
+        /// <summary>   //Serial_Search
+        /// </summary>
+        [System.ComponentModel.Description("Serial_Search")]
+        public string Serial_Search { get; set; }
     }
 
     public class SummaryItem

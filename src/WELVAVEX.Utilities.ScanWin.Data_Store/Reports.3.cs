@@ -12,6 +12,14 @@ using System.Linq;
 namespace WELVAVEX.Utilities.ScanWin.Data_Store {
 
     public partial class Reports : IReports {
+        #region Private Properties
+
+        private List<Computer> Computers => _datastore.Computers;
+
+        private List<AutodeskScoutItem> AutodeskScoutItems => GetSoftwareInstalledReport(Computers).Concat(GetSoftwareSerialReport(Computers)).ToList();
+
+        #endregion Private Properties
+
         #region Public Methods
 
         /// <summary>
@@ -151,6 +159,9 @@ namespace WELVAVEX.Utilities.ScanWin.Data_Store {
             IEnumerable<AutodeskScoutItem> autodesk_Scout_Items_mapper(Computer s)
                             => from e in s.Errors
                                select autodesk_Scout_Item_mapper(s, e);
+
+            IEnumerable<AutodeskScoutItem> generateAutodeskScoutObjects()
+                            => Computers.SelectMany(autodesk_Scout_Items_mapper).Concat(AutodeskScoutItems);
 
             AutodeskScoutItem status_Scout_Item_mapper(Computer s)
                             => new AutodeskScoutItem() {
@@ -298,6 +309,8 @@ namespace WELVAVEX.Utilities.ScanWin.Data_Store {
             if (softwareUsageXmlSerializer.Items.Count > 0) {
                 softwareUsageXmlSerializer.WriteToXml(fileName);
             }
+
+            SaveExcelReports(baseFileName);
         }
 
         #endregion Public Methods
@@ -314,7 +327,11 @@ namespace WELVAVEX.Utilities.ScanWin.Data_Store {
                     AccessError = file.AccessError ?? file.Error,
                     Accessed = file.Accessed,
                     PublishersFound = file.PublishersFound,
-                    HexContents = string.IsNullOrWhiteSpace(file.EncodedHexContent) ? null : file.EncodedHexContent
+                    HexContents = string.IsNullOrWhiteSpace(file.EncodedHexContent) ? null : file.EncodedHexContent,
+                    Publisher = file.Publisher,
+                    Size = file.Size,
+                    CreatedDate = file.CreatedDate,
+                    LastWriteDate = file.LastWriteDate
                 };
 
                 if (computer.Files.IndexOf(file) == 0) {

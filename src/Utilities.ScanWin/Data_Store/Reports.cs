@@ -10,7 +10,7 @@ using WELVAVEX.Utilities.ScanWin.Common.Model.Enums;
 
 namespace WELVAVEX.Utilities.ScanWin.Data_Store
 {
-    public class Reports : IReports
+    public partial class Reports : IReports
     {
         #region Reports
 

@@ -29,7 +29,7 @@ namespace WELVAVEX.Utilities.ScanWin.Data_Store
         }
         #endregion
 
-        public void SaveReports(string baseFileName)
+        public void SaveExcelReports(string baseFileName)
         {
             var _computers = _datastore.Computers;
             var lastSeenDays = _options.AppSetting_ExportLastSeenDays * -1;
@@ -336,6 +336,145 @@ namespace WELVAVEX.Utilities.ScanWin.Data_Store
             catch (Exception ex)
             {
                 _logger.LogMessage(LogTo.Both, MessageLevel.Error, "WMI_Inventory", "Error saving Software report: " + ex.Message);
+            }
+        }
+
+        private void Report_ExchangeInstances(string baseFileName, List<Computer> _computers)
+        {
+            try
+            {
+                var dataFile = String.Concat(baseFileName, "-Report-", "ExchangeInstances", ".xlsx");
+
+                _logger.LogMessage(LogTo.Both, MessageLevel.Important, "WMI_Inventory", "Saving Report: " + dataFile);
+
+                var saveData = _computers.Where(w => w.HasExchangeInstance).OrderBy(o => o.Name).Select
+                (c => new
+                {
+                    DiscoveryName = c.DiscoveryName,
+                    ComputerName = c.Name,
+                    Manufacturer = "Microsoft",
+                    ProductName = c.ExchangeInstance.Product,
+                    Edition = c.ExchangeInstance.Edition,
+                    InstalledVersion = c.ExchangeInstance.Version,
+                    ScanDate = c.ExchangeInstance.ScanDate,
+                    LastSeenDate = c.Hardware.LastSeenDate,
+                    LastSuccessfulScan = c.LastSuccessfulScan,
+                    HasRecentSuccessfulScan = c.HasRecentSuccessfulScan
+                });
+
+                if (saveData.Any())
+                {
+                    var excel = new ExcelHelper(dataFile, "ScanWin", "Exchange Instances Report", "Microsoft Exchange Server Instances");
+                    excel.CreateSheet("Exchange Instances", "Microsoft Exchange Server Instances Report", saveData.ToList());
+                    excel.Save();
+                }
+                else
+                {
+                    _logger.LogMessage(LogTo.Both, MessageLevel.Warning, "WMI_Inventory", "No Data: " + dataFile);
+                }
+            }
+            catch (Exception ex)
+            {
+                _logger.LogMessage(LogTo.Both, MessageLevel.Error, "WMI_Inventory", "Error saving Exchange Instance report: " + ex.Message);
+            }
+        }
+
+        private void Report_Files(string baseFileName, List<Computer> _computers)
+        {
+            try
+            {
+                var dataFile = String.Concat(baseFileName, "-Report-", "Files", ".xlsx");
+
+                _logger.LogMessage(LogTo.Both, MessageLevel.Important, "WMI_Inventory", "Saving Report: " + dataFile);
+
+                var saveData = _computers.OrderBy(o => o.Name).SelectMany
+                    (c => c.Files.OrderBy(o => o.Description).ThenBy(o => o.FileName).Select
+                (f => new
+                {
+                    DiscoveryName = c.DiscoveryName,
+                    ComputerName = c.Name,
+                    Description = f.Description,
+                    FileName = f.FileName,
+                    FilePath = f.FilePath,
+                    Publisher = f.Publisher,
+                    Size = f.Size,
+                    CreatedDate = f.CreatedDate,
+                    LastWriteDate = f.LastWriteDate,
+                    DecodedContents = GetFileDecodedContentsAsString(f.DecodedContents),
+                    LastSeenDate = c.Hardware.LastSeenDate,
+                    LastSuccessfulScan = c.LastSuccessfulScan
+                })
+                );
+
+                if (saveData.Any())
+                {
+                    var excel = new ExcelHelper(dataFile, "ScanWin", "Files Report", "Per-Computer Files Found");
+                    excel.CreateSheet("Files", "Per-Computer Files Found Report", saveData.ToList());
+                    excel.Save();
+                }
+                else
+                {
+                    _logger.LogMessage(LogTo.Both, MessageLevel.Warning, "WMI_Inventory", "No Data: " + dataFile);
+                }
+            }
+            catch (Exception ex)
+            {
+                _logger.LogMessage(LogTo.Both, MessageLevel.Error, "WMI_Inventory", "Error saving Files report: " + ex.Message);
+            }
+        }
+
+        private void Report_PublisherSerialsAndSoftware(string baseFileName, List<Computer> _computers, DateTime dateMinus90)
+        {
+            try
+            {
+                var dataFile = String.Concat(baseFileName, "-Report-", "PublishersSoftware", ".xlsx");
+
+                _logger.LogMessage(LogTo.Both, MessageLevel.Important, "WMI_Inventory", "Saving Report: " + dataFile);
+
+                var publishers = GetPublishersFromSerialNumbers();
+                var computers = _computers.Where(w => w.Hardware.LastSeenDate > dateMinus90).OrderBy(o => o.Name);
+
+                var serials = computers.Where(w => w.SerialNumbers != null).SelectMany
+                    (c => c.SerialNumbers.OrderBy(o => o.Publisher).ThenBy(o => o.Product).Select
+                (s => new
+                {
+                    ComputerName = c.Name,
+                    Publisher = s.Publisher,
+                    Product = s.Product,
+                    Version = s.Version,
+                    Serial = s.Serial,
+                    Description = s.Description
+                })
+                );
+
+                var installs = computers.SelectMany
+                    (c => c.SoftwareInstalls.Where(w => ContainsPublisher(w.Publisher, publishers)).OrderBy(o => o.Publisher).ThenBy(o => o.Product).Select
+                (s => new
+                {
+                    ComputerName = c.Name,
+                    Publisher = s.Publisher,
+                    Product = s.Product,
+                    Version = s.Version,
+                    InstallDate = s.InstallDate,
+                    InstallPath = s.InstallPath
+                })
+                );
+
+                if (serials.Any() || installs.Any())
+                {
+                    var excel = new ExcelHelper(dataFile, "ScanWin", "Publisher Serials And Software Report", "Per-Computer Publisher Serials And Software");
+                    excel.CreateSheet("Serials", "Per-Computer Serial Numbers Report", serials.ToList());
+                    excel.CreateSheet("Software", "Per-Computer Software Of Publishers With Serials Report", installs.ToList());
+                    excel.Save();
+                }
+                else
+                {
+                    _logger.LogMessage(LogTo.Both, MessageLevel.Warning, "WMI_Inventory", "No Data: " + dataFile);
+                }
+            }
+            catch (Exception ex)
+            {
+                _logger.LogMessage(LogTo.Both, MessageLevel.Error, "WMI_Inventory", "Error saving Publisher Serials And Software report: " + ex.Message);
             }
         }
         #endregion
