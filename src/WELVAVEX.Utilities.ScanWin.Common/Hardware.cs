@@ -48,7 +48,7 @@ namespace WELVAVEX.Utilities.ScanWin.Common
 
         public string OsVersion { get; set; }
 
-        public string OsArchitecture { get; set; }
+        public string OsArchitecture { get; set; } = string.Empty;
 
         public string ServicePack { get; set; }
 
