@@ -91,7 +91,7 @@ namespace ScanWin.Tests
             computer.EnvironmentVariables.Add(new EnvironmentVariable { Name = "ADSKFLEX_LICENSE_FILE", Value = "27000@lic" });
             computer.SoftwareLastUsed.Add(new LastUsedSoftware { Product = "Revit", FilePath = "C:\\Revit", FileName = "revit.exe", LastUsed = DateTime.Now });
             computer.Files.Add(new FileInformation { FileName = "lic.dat", Description = "LICPATH Files", Publisher = "Autodesk", FileCollected = true, Content = "x", DecodedContents = { Decoded("AutodeskLICPATH", "ACD") } });
-            computer.Files.Add(new FileInformation { FileName = "setup.log", Description = "Logs", Publisher = "Acme", Size = 42, PublishersFound = { new PublisherFound { Name = "Acme", Information = "Acme Ltd", NumberOfFiles = 3 } } });
+            computer.Files.Add(new FileInformation { FileName = "setup.log", Description = "Logs", Publisher = "Acme", Size = 42, CreatedDate = new DateTime(2024, 1, 2, 3, 4, 5), LastWriteDate = new DateTime(2024, 2, 3, 4, 5, 6), PublishersFound = { new PublisherFound { Name = "Acme", Information = "Acme Ltd", NumberOfFiles = 3 } } });
             computer.Files.Add(new FileInformation { FileName = "adlm.xml", Description = "ADLM Data", DecodedContents = { Decoded("AutodeskAdlmLic", "Maya", "123") } });
             return computer;
         }
