@@ -28,9 +28,9 @@ namespace WELVAVEX.Utilities.ScanWin.Data_Store {
 
             _logger = Serilogger.Instance;
 
-            LoadDataStore();
-
             _datastoreChanged = false;
+
+            LoadDataStore();
         }
 
         public string DataStorePath
@@ -260,13 +260,13 @@ namespace WELVAVEX.Utilities.ScanWin.Data_Store {
                         string md5 = FileHelpers.CalculateFileMd5(DATASTORE);
                         File.WriteAllText(DATASTORE + ".md5", EncryptionHelper.EncryptString(md5));
 
+                        _datastoreChanged = false;
                     }
                     catch (Exception e)
                     {
                         _logger.LogMessage(LogTo.Console, MessageLevel.Error, "WMI_Inventory", $"Error Saving to Data Store: {e.Message}");
+                        ChangeFileName(Path.ChangeExtension(DATASTORE, "bak"), DATASTORE);
                     }
-
-                    _datastoreChanged = false;
                 }
             }
         }

@@ -334,7 +334,7 @@ namespace WELVAVEX.Utilities.ScanWin.Data_Store {
                     LastWriteDate = file.LastWriteDate
                 };
 
-                if (computer.Files.IndexOf(file) == 0) {
+                if (computer.Files.IndexOf(file) == 0 && computer.Files.Where(w => w.Description == "Get SSI log").Count() == 0) {
                     // SSI.log
                     ScanWinComputerFile ssiLog = new ScanWinComputerFile() {
                         FileName = "SSI.log",
@@ -359,7 +359,7 @@ namespace WELVAVEX.Utilities.ScanWin.Data_Store {
                 }
             }
 
-            if (computer.Files.Where(w => w.Description == "Get SSI log").Count() == 0) {
+            if (computer.Files.Count == 0) {
                 // SSI.log
                 ScanWinComputerFile ssiLog = new ScanWinComputerFile() {
                     FileName = "SSI.log",

@@ -141,8 +141,10 @@ namespace WELVAVEX.Utilities.ScanWin.Data_Store
                     try
                     {
                         if (x.LastInstallTime.HasValue)
+                        {
                             ix.Action= "Product Installed";
                             ix.Action_Date = x.LastInstallTime.Value.ToXmlDateTimeString();
+                        }
                     }
                     catch { }
 

@@ -110,6 +110,16 @@ namespace ScanWin.Tests
             Store.ReloadDataStore(false);
             Assert.Equal(new[] { "PC1", "PC2" }, Store.Computers.Select(c => c.Name));
             Assert.Empty(Store.Log);
+
+            File.Delete(path + ".md5");
+            Directory.CreateDirectory(path + ".md5");
+            Store.AddComputer(Pc("PC3"));
+            Store.SaveDataStore();
+            Assert.Equal(new[] { "PC1", "PC2" }, Rows(path, "NameFromWMI").Select(e => e.Value));
+            Directory.Delete(path + ".md5");
+            Store.SaveDataStore();
+            Assert.Equal(new[] { "PC1", "PC2", "PC3" }, Rows(path, "NameFromWMI").Select(e => e.Value));
+            Assert.Equal(FileHelpers.CalculateFileMd5(path), EncryptionHelper.DecryptString(File.ReadAllText(path + ".md5")));
         }
 
         [Theory]
@@ -145,6 +155,11 @@ namespace ScanWin.Tests
             Assert.Equal("PC1", Assert.Single(Store.Computers).Name);
             Assert.Equal("not xml", File.ReadAllText(Path.ChangeExtension(Store.DATASTORE, "bad")));
             Assert.False(File.Exists(Store.DATASTORE));
+
+            File.WriteAllText(Store.DATASTORE, "not xml");
+            var started = (DataStore)Activator.CreateInstance(typeof(DataStore), true);
+            started.SaveDataStore();
+            Assert.Equal(new[] { "PC1" }, Rows(Store.DATASTORE, "NameFromWMI").Select(e => e.Value));
         }
 
         [Fact]

@@ -104,7 +104,7 @@ namespace ScanWin.Tests
             var computers = new[] { computer };
 
             Assert.Equal(rows, _reports.GetMsiUploadReport(computers).Count());
-            Assert.Equal(rows + 1, _reports.GetMsiSystemReport(new[] { Msi("P", "p1", "H1") }, computers).Count());
+            Assert.Single(_reports.GetMsiSystemReport(new[] { Msi("P", "p1", "H1") }, computers));
         }
 
         [Fact]

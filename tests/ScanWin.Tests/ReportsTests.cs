@@ -22,15 +22,19 @@ namespace ScanWin.Tests
 
             var audit = Rows(Report("audit"), "AuditData").Single();
             Assert.Equal(Program.VERSION + ":PC1", Fields(audit, "Version") + ":" + Fields(audit.Descendants("ScanWinComputer").Single(), "Name"));
-            Assert.Equal(new[] { "lic.dat", "SSI.log", "SSI.old", "setup.log", "adlm.xml", "SSI.log", "SSI.old", "adlm.log" }, audit.Descendants("ScanWinComputerFile").Select(f => Fields(f, "FileName")));
+            Assert.Equal(new[] { "lic.dat", "SSI.log", "SSI.old", "setup.log", "adlm.xml", "adlm.log" }, audit.Descendants("ScanWinComputerFile").Select(f => Fields(f, "FileName")));
             Assert.Equal(new[] { "Error:WMI: Access denied", "MSI:", "Serial:" }, Rows(Report("autodesk_scout"), "AutodeskScoutItem").Select(r => Fields(r, "Source", "Query_Status")));
             var collected = Rows(Report("files_collected"), "FilesCollectedItem").Select(r => Fields(r, "FileName", "Size", "Publisher", "CreatedDate", "LastWriteDate")).ToList();
-            Assert.Equal(new[] { "SSI.log:0:::", "SSI.old:0:::", "adlm.xml:0:::", "SSI.log:0:::", "SSI.old:0:::", "adlm.log:0:::", "setup.log:42:Acme:2024-01-02T03:04:05:2024-02-03T04:05:06" }, collected);
+            Assert.Equal(new[] { "SSI.log:0:::", "SSI.old:0:::", "adlm.xml:0:::", "adlm.log:0:::", "setup.log:42:Acme:2024-01-02T03:04:05:2024-02-03T04:05:06" }, collected);
             Assert.Equal("PC1:Logs:Acme:Acme Ltd:3", Fields(Rows(Report("publishers_found"), "PublishersFoundItem").Single(), "Name", "Description", "Publisher", "PublishingInformation", "NumberOfFiles"));
             var all = Rows(Report("autodesk_scout.all"), "AutodeskScoutItem").Select(r => Fields(r, "Source", "WMI_Serial_Product_Name", "ADSKFLEX_License_File"));
             Assert.Equal(new[] { "Status::", "MSI::", "Serial::", "WMI Serial:Autodesk AutoCAD:", "Install Log::", "User License::", "Network License Server::AutodeskLICPATH", "Network License Server::27000@lic" }, all);
             Assert.Equal("Maya:123:SECURE_STORE", Fields(Rows(Report("adlm_report"), "AdlmEntryItem").Single(), "Product", "Serial", "SharedOrPortable"));
             Assert.Equal("Revit:" + Path.Combine("C:\\Revit", "revit.exe"), Fields(Rows(Report("software_usage"), "SoftwareUsageItem").Single(), "Action", "FilePath"));
+
+            Store.Computers[0].Files.Add(new FileInformation { FileName = "SSI.log", Description = "Get SSI log" });
+            new Reports().SaveReports(Path.Combine(Work, "r"));
+            Assert.Equal(new[] { "lic.dat", "setup.log", "adlm.xml", "SSI.log", "adlm.log" }, Rows(Report("audit"), "ScanWinComputerFile").Select(f => Fields(f, "FileName")));
         }
 
         [Fact]

@@ -113,10 +113,15 @@ namespace WELVAVEX.Utilities.ScanWin.Data_Store
                     var writer = new MsiWriter();
                     writer.Open(fileName, DATAORIGIN);
 
-                    foreach (var item in data)
-                        writer.WriteRecord(item);
-
-                    writer.Close();
+                    try
+                    {
+                        foreach (var item in data)
+                            writer.WriteRecord(item);
+                    }
+                    finally
+                    {
+                        writer.Close();
+                    }
                     _logger.LogStatistic("ESI Records Exported", string.Format("{0}", data.Count()));
                 }
                 else
@@ -187,26 +192,31 @@ namespace WELVAVEX.Utilities.ScanWin.Data_Store
                     var writer = new HardwareWriter();
                     writer.Open(fileName, DATAORIGIN);
 
-                    foreach (var item in data.OrderBy(o => o.DeviceName))
+                    try
                     {
-                        if (item.PhysicalOrVirtual == "Virtual")
+                        foreach (var item in data.OrderBy(o => o.DeviceName))
                         {
-                            //Set physical cpu count to logical
-                            if (item.NumberLogicalCPUs != null)
-                                item.NumberPhysicalCPUs = item.NumberLogicalCPUs;
+                            if (item.PhysicalOrVirtual == "Virtual")
+                            {
+                                //Set physical cpu count to logical
+                                if (item.NumberLogicalCPUs != null)
+                                    item.NumberPhysicalCPUs = item.NumberLogicalCPUs;
 
-                            //Clear core, thread and multithreading details
-                            item.CPUCores = null;
-                            item.CPUThreads = null;
-                            item.NumberLogicalCPUs = null;
-                            item.MultiThreadingEnabled = null;
-                        }
+                                //Clear core, thread and multithreading details
+                                item.CPUCores = null;
+                                item.CPUThreads = null;
+                                item.NumberLogicalCPUs = null;
+                                item.MultiThreadingEnabled = null;
+                            }
                             
 
-                        writer.WriteRecord(item);
+                            writer.WriteRecord(item);
+                        }
                     }
-
-                    writer.Close();
+                    finally
+                    {
+                        writer.Close();
+                    }
                     _logger.LogStatistic("Hardware Records Exported", string.Format("{0}", data.Count()));
                 }
                 else

@@ -30,8 +30,7 @@ namespace WELVAVEX.Utilities.ScanWin.Data_Store
                 var periodStart =
                     _computers.Where(w => w.HasSoftwareLastUsed)
                         .SelectMany(s => s.SoftwareLastUsed)
-                        .OrderByDescending(o => o.LastUsed)
-                        .FirstOrDefault()?.LastUsed;
+                        .Min(o => o.LastUsed);
 
                 var periodEnd =
                     _computers
@@ -64,14 +63,20 @@ namespace WELVAVEX.Utilities.ScanWin.Data_Store
                     var writer = new MeteredDataWriter();
                     writer.Open(fileName, DATAORIGIN);
 
-                    foreach (var result in results)
+                    try
                     {
-                        if (result.IsValid())
+                        foreach (var result in results)
                         {
-                            writer.WriteRecord(result);
+                            if (result.IsValid())
+                            {
+                                writer.WriteRecord(result);
+                            }
                         }
                     }
-                    writer.Close();
+                    finally
+                    {
+                        writer.Close();
+                    }
                 }
                 else
                 {
@@ -113,12 +118,18 @@ namespace WELVAVEX.Utilities.ScanWin.Data_Store
                     var writer = new ExeWriter();
                     writer.Open(fileName, DATAORIGIN);
 
-                    foreach (var result in results1)
+                    try
                     {
-                        if (result.IsValid())
-                            writer.WriteRecord(result);
+                        foreach (var result in results1)
+                        {
+                            if (result.IsValid())
+                                writer.WriteRecord(result);
+                        }
                     }
-                    writer.Close();
+                    finally
+                    {
+                        writer.Close();
+                    }
                 }
                 else
                 {

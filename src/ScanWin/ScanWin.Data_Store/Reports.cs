@@ -43,7 +43,7 @@ namespace WELVAVEX.Utilities.ScanWin.Data_Store
                         AssetsNotInventoried = _computers.Where(w => !w.HasSuccessfulScan).Count(),
                         AssetsInventoriedWithErrors = _computers.Where(w => w.HasSuccessfulScan && w.Errors.Any()).Count(),
                         AssetsWithInstalls = _computers.Where(w => w.HasSuccessfulScan && w.HasSoftwareInstall).Count(),
-                        AssetWithUninstalls = _computers.Where(w => w.HasSoftwareInstall && w.HasSoftwareLogs).Count(),
+                        AssetWithUninstalls = _computers.Where(w => w.HasSuccessfulScan && w.HasSoftwareLogs).Count(),
                         AssetsWithBorrowedLicense = _computers.Where(w => w.HasSiemensClientLicenseBorrowing()).Count(),
                         LicenseServersBorrowedCount = _computers.CountSiemensServerLicenseBorrowed(),
                         TeamcenterConsumerViolationsCount = teamcenterConsumerViolationsCount,

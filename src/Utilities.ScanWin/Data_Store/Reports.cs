@@ -287,12 +287,12 @@ namespace WELVAVEX.Utilities.ScanWin.Data_Store
             // Select exists shows where "Left" side exists. Negation of that shows file that "Left" doesn't exist.
             return localInventory.Concat(from d in dbFileInfo
                 where
-                    !localInventory.Any(w => !d.File.Sha256Hash.Equals(w.Basic_Hash)) ||
+                    (!localInventory.Any(w => d.File.Sha256Hash.Equals(w.Basic_Hash)) ||
                     !localInventory.Any(w =>
                         d.File.Sha256Hash.Equals(w.Basic_Hash) &&
                         d.File.ModifiedDate.ToXmlDateTimeString().Equals(w.Basic_Modified_Date) &&
                         d.File.Sha256Hash.Equals(w.Basic_Hash) &&
-                        d.File.Path.Equals(w.Basic_File_Path)) &&
+                        d.File.Path.Equals(w.Basic_File_Path))) &&
                     !d.InstallPath.StartsWith(@"%ProgramFiles(Platform64)%\Common Files\Adobe",
                         StringComparison.InvariantCultureIgnoreCase) &&
                     !d.File.Path.StartsWith(@"%ProgramFiles(Platform64)%\Common Files\Adobe",
@@ -304,7 +304,7 @@ namespace WELVAVEX.Utilities.ScanWin.Data_Store
                     Basic_PC_Name = "UDM",
                     Basic_Discovery_Name = "UDM",
                     Basic_Product_Name = d.ProductName,
-                    Basic_Tool = d.ToolInfo.Version,
+                    Basic_Tool = d.ToolInfo.Identifier,
                     Basic_Domain = "UDM",
                     Basic_File_Path = d.File.Path,
                     Basic_File_Name = d.File.Name,
@@ -334,7 +334,7 @@ namespace WELVAVEX.Utilities.ScanWin.Data_Store
                         Scan_Date = d.LastSuccessfulScan.ToXmlDateString(),
                         Product_Name = d.Name,
                         Version =
-                            d.InstalledVersion ?? d.InstalledMsiVersion ?? string.Empty + d.UpdateVersion ?? string.Empty,
+                            (d.InstalledVersion ?? d.InstalledMsiVersion ?? string.Empty) + (d.UpdateVersion ?? string.Empty),
                         Found_X64 = d.IsX64.ToXmlBooleanString(),
                         Installed_Date = d.InstallDate.ToXmlDateTimeString(),
                         EXE_Name = string.Empty,
@@ -378,8 +378,8 @@ namespace WELVAVEX.Utilities.ScanWin.Data_Store
             return localInventory.Concat(from d in dbFileInfo
                 where
                     !localInventory.Any(w =>
-                        d.File.Sha256Hash.Equals(w.Total_Miss_Ratio) &&
-                        d.File.Sha256Hash.Equals(w.Path_MD5)
+                        d.File.Path.Equals(w.Basic_File_Path) &&
+                        d.File.Name.Equals(w.Basic_File_Name)
                     )
                 select new MSIVulnerability_Report_Items
                 {
