@@ -12,7 +12,12 @@ namespace ScanWin.Tests
     {
         private static readonly DateTime Date = new DateTime(2024, 5, 6, 7, 8, 9);
 
-        private readonly Reports _reports = new Reports();
+        private readonly Reports _reports;
+
+        public QueryTests()
+        {
+            _reports = new Reports();
+        }
 
         private static ExeInventoryRecord Exe(string path, string name, string product = null, SoftwareState state = SoftwareState.WasLaunched)
         {
