@@ -17,7 +17,7 @@ namespace WELVAVEX.Utilities.ScanWin.Data_Store
 {
     public partial class Reports : IReports
     {
-        private void Report_AutodeskScoutReport(string baseFileName, List<Computer> _computers, DateTime dateMinus90)
+        private void Report_AutodeskScoutReport(string baseFileName, List<Computer> _computers, DateTime lastSeenDate)
         {
             try
             {
@@ -52,28 +52,28 @@ namespace WELVAVEX.Utilities.ScanWin.Data_Store
                     prod.Version,
                     LastSuccessfulScan = item.LastSuccessfulScan.HasValue ? item.LastSuccessfulScan.Value.ToXmlDateTimeString() : null
                 });
-                foreach (var ap in autodeskProductData)
+                foreach (var application in autodeskProductData)
                 {
-                    var sapItem = new AutodeskScoutItem();
-                    if (!String.IsNullOrEmpty(ap.AutodeskProducts))
-                        sapItem.Autodesk_Product_Code =
-                            String.Join(",", ap.AutodeskProducts.Split(',').Select(x => x + " -"));
+                    var applicationItem = new AutodeskScoutItem();
+                    if (!String.IsNullOrEmpty(application.AutodeskProducts))
+                        applicationItem.Autodesk_Product_Code =
+                            String.Join(",", application.AutodeskProducts.Split(',').Select(x => x + " -"));
 
-                    sapItem.PC_Name = ap.Name;
-                    sapItem.Domain = ap.Domain;
-                    sapItem.Source = "Product Cat";
-                    sapItem.Query_Date = ap.LastSuccessfulScan;
-                    sapItem.User = ap.UserName;
-                    sapItem.License_Path = ap.LicensePath;
-                    sapItem.License_Server = ap.LicenseIssuedTo;
-                    sapItem.License_Type = ap.LicenseSerialNumber;
-                    sapItem.Product_Version = ap.Version;
-                    sapItem.License_Expiration_Date = ap.LicenseExpirationDate;
-                    sapItem.Log_File = ap.LogFile;
-                    autodeskScoutList.Add(sapItem);
+                    applicationItem.PC_Name = application.Name;
+                    applicationItem.Domain = application.Domain;
+                    applicationItem.Source = "Product Cat";
+                    applicationItem.Query_Date = application.LastSuccessfulScan;
+                    applicationItem.User = application.UserName;
+                    applicationItem.License_Path = application.LicensePath;
+                    applicationItem.License_Server = application.LicenseIssuedTo;
+                    applicationItem.License_Type = application.LicenseSerialNumber;
+                    applicationItem.Product_Version = application.Version;
+                    applicationItem.License_Expiration_Date = application.LicenseExpirationDate;
+                    applicationItem.Log_File = application.LogFile;
+                    autodeskScoutList.Add(applicationItem);
                 }
 
-                var sr =
+                var serviceReportData =
                     _computers.OrderBy(o => o.FullPath)
                         .Where(item => item.ServiceReports != null && item.ServiceReports.Count > 0)
                         .SelectMany(item => item.ServiceReports,
@@ -92,24 +92,24 @@ namespace WELVAVEX.Utilities.ScanWin.Data_Store
                                     LastSuccessfulScan = item.LastSuccessfulScan.HasValue ? item.LastSuccessfulScan.Value.ToXmlDateTimeString() : null
                                 });
 
-                foreach (var sr1 in sr)
+                foreach (var serviceReport in serviceReportData)
                 {
-                    var sri = new AutodeskScoutItem();
-                    if (!String.IsNullOrEmpty(sr1.AutodeskProducts))
-                        sri.Autodesk_Product_Code = String.Join(",", sr1.AutodeskProducts.Split(',').Select(x => x + " -"));
-                    sri.PC_Name = sr1.Name;
-                    sri.Domain = sr1.Domain;
-                    sri.Source = "Service Report";
-                    sri.Query_Date = sr1.LastSuccessfulScan;
-                    sri.Service_Report_Serial = sr1.SerialNumber;
-                    sri.Service_Report_Type = sr1.ServiceReportType;
-                    sri.Sold_To_Sub_Account_License = sr1.ClaimRetailSoldToAccount;
-                    sri.License_Date = sr1.CreationDate;
-                    sri.Log_File = sr1.LogFile;
-                    sri.Product_Version = sr1.Version;
-                    autodeskScoutList.Add(sri);
+                    var serviceReportItem = new AutodeskScoutItem();
+                    if (!String.IsNullOrEmpty(serviceReport.AutodeskProducts))
+                        serviceReportItem.Autodesk_Product_Code = String.Join(",", serviceReport.AutodeskProducts.Split(',').Select(x => x + " -"));
+                    serviceReportItem.PC_Name = serviceReport.Name;
+                    serviceReportItem.Domain = serviceReport.Domain;
+                    serviceReportItem.Source = "Service Report";
+                    serviceReportItem.Query_Date = serviceReport.LastSuccessfulScan;
+                    serviceReportItem.Service_Report_Serial = serviceReport.SerialNumber;
+                    serviceReportItem.Service_Report_Type = serviceReport.ServiceReportType;
+                    serviceReportItem.Sold_To_Sub_Account_License = serviceReport.ClaimRetailSoldToAccount;
+                    serviceReportItem.License_Date = serviceReport.CreationDate;
+                    serviceReportItem.Log_File = serviceReport.LogFile;
+                    serviceReportItem.Product_Version = serviceReport.Version;
+                    autodeskScoutList.Add(serviceReportItem);
                 }
-                var pd =
+                var productData =
                     _computers.OrderBy(o => o.FullPath)
                         .Where(item => item.Products != null && item.Products.Count > 0)
                         .SelectMany(item => item.Products, (item, prod) => new
@@ -126,29 +126,29 @@ namespace WELVAVEX.Utilities.ScanWin.Data_Store
                             prod.Version,
                             LastSuccessfulScan = item.LastSuccessfulScan.HasValue ? item.LastSuccessfulScan.Value.ToXmlDateTimeString() : null
                         });
-                foreach (var x in pd)
+                foreach (var product in productData)
                 {
-                    var ix = new AutodeskScoutItem();
-                    if (!String.IsNullOrEmpty(x.AutodeskProducts))
-                        ix.Autodesk_Product_Code = String.Join(",", x.AutodeskProducts.Split(',').Select(k => k + " -"));
-                    ix.PC_Name = x.Name;
-                    ix.Domain = x.Domain;
-                    ix.Source = "Product Data";
-                    ix.Query_Date = x.LastSuccessfulScan;
-                    ix.User = x.UserName;
-                    ix.Updates_Installed = x.AdpUpdateVersion;
-                    ix.Product_Version = x.Version;
+                    var productItem = new AutodeskScoutItem();
+                    if (!String.IsNullOrEmpty(product.AutodeskProducts))
+                        productItem.Autodesk_Product_Code = String.Join(",", product.AutodeskProducts.Split(',').Select(k => k + " -"));
+                    productItem.PC_Name = product.Name;
+                    productItem.Domain = product.Domain;
+                    productItem.Source = "Product Data";
+                    productItem.Query_Date = product.LastSuccessfulScan;
+                    productItem.User = product.UserName;
+                    productItem.Updates_Installed = product.AdpUpdateVersion;
+                    productItem.Product_Version = product.Version;
                     try
                     {
-                        if (x.LastInstallTime.HasValue)
+                        if (product.LastInstallTime.HasValue)
                         {
-                            ix.Action= "Product Installed";
-                            ix.Action_Date = x.LastInstallTime.Value.ToXmlDateTimeString();
+                            productItem.Action= "Product Installed";
+                            productItem.Action_Date = product.LastInstallTime.Value.ToXmlDateTimeString();
                         }
                     }
                     catch { }
 
-                    autodeskScoutList.Add(ix);
+                    autodeskScoutList.Add(productItem);
                 }
 
                 var subscriptionData = _computers.OrderBy(o => o.FullPath)
@@ -210,7 +210,7 @@ namespace WELVAVEX.Utilities.ScanWin.Data_Store
                     autodeskScoutList.Add(serverItem);
                 }
 
-                var p = _computers.OrderBy(o => o.FullPath).Where(item => (item.AutodeskPlugins != null) && item.AutodeskPlugins.Count > 0).SelectMany(item => item.AutodeskPlugins, (item, plugin) => new
+                var pluginData = _computers.OrderBy(o => o.FullPath).Where(item => (item.AutodeskPlugins != null) && item.AutodeskPlugins.Count > 0).SelectMany(item => item.AutodeskPlugins, (item, plugin) => new
                         {
                             item.Name,
                             item.Domain,
@@ -227,25 +227,25 @@ namespace WELVAVEX.Utilities.ScanWin.Data_Store
                         }).Where(item => !string.IsNullOrWhiteSpace(item.Version))
                     .Distinct();
 
-                if (p.Any()) {
-                    foreach (var item in p)
+                if (pluginData.Any()) {
+                    foreach (var item in pluginData)
                     {
-                        var aui = new AutodeskScoutItem();
+                        var pluginItem = new AutodeskScoutItem();
                         if (!String.IsNullOrEmpty(item.AutodeskProducts))
-                                aui.Autodesk_Product_Code = String.Join(",", item.AutodeskProducts.Split(',').Select(k => k + " -"));
+                                pluginItem.Autodesk_Product_Code = String.Join(",", item.AutodeskProducts.Split(',').Select(k => k + " -"));
 
-                        aui.PC_Name = item.Name;
-                        aui.Domain = item.Domain;
-                        aui.Source = "Plugin";
-                        aui.Query_Date = item.LastSuccessfulScan;
-                        aui.Product_Name = item.Product;
-                        aui.Updates_Installed = item.Version;
-                        aui.Product_Version = item.ProductVersion;
-                        aui.Log_File = item.LogFile;
-                        aui.License_Date = item.CreationDate;
-                        aui.Last_Updated = item.LastUpdated;
+                        pluginItem.PC_Name = item.Name;
+                        pluginItem.Domain = item.Domain;
+                        pluginItem.Source = "Plugin";
+                        pluginItem.Query_Date = item.LastSuccessfulScan;
+                        pluginItem.Product_Name = item.Product;
+                        pluginItem.Updates_Installed = item.Version;
+                        pluginItem.Product_Version = item.ProductVersion;
+                        pluginItem.Log_File = item.LogFile;
+                        pluginItem.License_Date = item.CreationDate;
+                        pluginItem.Last_Updated = item.LastUpdated;
 
-                        autodeskScoutList.Add(aui);
+                        autodeskScoutList.Add(pluginItem);
                     }
                 }
 
@@ -312,12 +312,12 @@ namespace WELVAVEX.Utilities.ScanWin.Data_Store
 
                 if (autodeskScoutList.Any())
                 {
-                    var ps = EncryptionHelper.DecryptString(string.Empty);
+                    var password = EncryptionHelper.DecryptString(string.Empty);
                     var excel = new ExcelHelper(autodeskScoutFileName, "ScanWin", "Autodesk Scout",
                         "Autodesk Scout Report");
                     excel.CreateSheet("AutodeskProducts",
-                        autodeskScoutList.OrderBy(x => x.User).ThenBy(x => x.Source).ThenBy(x => x.Query_Date).ToList(), ps);
-                    ps = null;
+                        autodeskScoutList.OrderBy(x => x.User).ThenBy(x => x.Source).ThenBy(x => x.Query_Date).ToList(), password);
+                    password = null;
                     excel.UnlockColumn("AutodeskProducts", 22);
                     excel.UnlockColumn("AutodeskProducts", 23);
                     excel.UnlockColumn("AutodeskProducts", 24);

@@ -14,7 +14,7 @@ namespace WELVAVEX.Utilities.ScanWin.Data_Store
     {
         #region reports
 
-        void Report_LD_EsiData(string baseFileName, List<Computer> _computers, DateTime dateMinus90)
+        void Report_LD_EsiData(string baseFileName, List<Computer> _computers, DateTime lastSeenDate)
         {
             try
             {
@@ -26,7 +26,7 @@ namespace WELVAVEX.Utilities.ScanWin.Data_Store
                 var edition = _computers.Where(w => {
                         if (w.ExchangeInstance != null &&
                             w.ExchangeInstance.Edition != null &&
-                            w.ExchangeInstance.ScanDate > dateMinus90)
+                            w.ExchangeInstance.ScanDate > lastSeenDate)
                             return true;
                         return false;
                         }).Select(s =>
@@ -39,7 +39,7 @@ namespace WELVAVEX.Utilities.ScanWin.Data_Store
                             });
 
                 //SQL Editions
-                var editions = _computers.Where(w => w.Hardware.LastSeenDate > dateMinus90).SelectMany(c => c.SqlInstances.Select(s =>
+                var editions = _computers.Where(w => w.Hardware.LastSeenDate > lastSeenDate).SelectMany(c => c.SqlInstances.Select(s =>
                             new MsiDataRecord
                             {
                                 ComputerName = c.Name,
@@ -50,7 +50,7 @@ namespace WELVAVEX.Utilities.ScanWin.Data_Store
                             }));
 
                 //Software
-                var software = _computers.Where(w => w.Hardware.LastSeenDate > dateMinus90).SelectMany(c => c.SoftwareInstalls.Select(s =>
+                var software = _computers.Where(w => w.Hardware.LastSeenDate > lastSeenDate).SelectMany(c => c.SoftwareInstalls.Select(s =>
                             new MsiDataRecord
                             {
                                 ComputerName = c.Name,
@@ -62,7 +62,7 @@ namespace WELVAVEX.Utilities.ScanWin.Data_Store
                 //OS
                 var os = _computers.Where(w => {
                     if (!string.IsNullOrEmpty(w.Hardware.OperatingSystem) &&
-                        w.Hardware.LastSeenDate > dateMinus90) return true;
+                        w.Hardware.LastSeenDate > lastSeenDate) return true;
                         return false;
                         }).Select(s =>
                             new MsiDataRecord
@@ -77,7 +77,7 @@ namespace WELVAVEX.Utilities.ScanWin.Data_Store
 
                 //Serial Numbers
                 var serials = _computers.OrderBy(o => o.Name).Where(w => {
-                        return w.Hardware.LastSeenDate > dateMinus90 && w.HasSerialNumbers;
+                        return w.Hardware.LastSeenDate > lastSeenDate && w.HasSerialNumbers;
                         }).SelectMany(c => c.SerialNumbers.Select(s =>
                             new MsiDataRecord
                             {
@@ -92,7 +92,7 @@ namespace WELVAVEX.Utilities.ScanWin.Data_Store
                 var scl = _computers.Where(w => {
                     if (w.Hardware.MsSCL != null &&
                         w.Hardware.MsSCL == true &&
-                        w.Hardware.LastSeenDate > dateMinus90) return true;
+                        w.Hardware.LastSeenDate > lastSeenDate) return true;
                         return false;
                         }).Select(s =>
                         new MsiDataRecord
@@ -132,7 +132,7 @@ namespace WELVAVEX.Utilities.ScanWin.Data_Store
                 _logger.LogMessage(LogTo.Log, MessageLevel.Error, "WMI_Inventory", "Error saving ESI Data: " + ex.Message);
             }
         }
-        void Report_LD_HardwareData(string baseFileName, List<Computer> _computers, DateTime dateMinus90)
+        void Report_LD_HardwareData(string baseFileName, List<Computer> _computers, DateTime lastSeenDate)
         {
             try
             {
@@ -140,7 +140,7 @@ namespace WELVAVEX.Utilities.ScanWin.Data_Store
 
                 _logger.LogMessage(LogTo.Log, MessageLevel.Debug, "WMI_Inventory", "Saving Report: " + fileName);
 
-                var data = _computers.Where(w => w.Hardware.LastSeenDate > dateMinus90).Select(c =>
+                var data = _computers.Where(w => w.Hardware.LastSeenDate > lastSeenDate).Select(c =>
                         new HardwareDataRecord
                         {
                             DeviceName = c.Name,
@@ -172,7 +172,7 @@ namespace WELVAVEX.Utilities.ScanWin.Data_Store
                 var virtualData = _computers.Where(w => {
                     if (w.Hardware.HyperVEnabled == true &&
                         w.VirtualMachines.Any() &&
-                        w.Hardware.LastSeenDate > dateMinus90) return true;
+                        w.Hardware.LastSeenDate > lastSeenDate) return true;
                     return false; }).
                         SelectMany(c => c.VirtualMachines.Where(w => w.Enabled).Select(v =>
                         new HardwareDataRecord
@@ -180,7 +180,7 @@ namespace WELVAVEX.Utilities.ScanWin.Data_Store
                             DeviceName = v.Name,
                             PhysicalOrVirtual = "Virtual",
                             PhysicalHost = c.Name,
-                            NumberPhysicalCPUs = v.vCpuCount <= 0 ? (int?)null : v.vCpuCount,
+                            NumberPhysicalCPUs = v.vCpuCount <= 0 ? null : v.vCpuCount,
                             VirtualisationType = "Microsoft",
                             LastSeenDate = c.Hardware.LastSeenDate
                         }));

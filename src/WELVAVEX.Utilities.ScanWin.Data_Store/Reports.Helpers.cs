@@ -22,34 +22,34 @@ namespace WELVAVEX.Utilities.ScanWin.Data_Store
                 _logger.LogMessage(LogTo.Console, MessageLevel.Verbose, "WMI_Inventory", $"Saving Report: {outputFileName}");
                 var clientsWithLicenseBorrowing = _computers.Where(w => w.HasSiemensClientLicenseBorrowing());
                 var servers = _computers.Where(w => w.HasSiemensServerLicenseBorrowing());
-                var data3 = clientsWithLicenseBorrowing
+                var clientBorrowing = clientsWithLicenseBorrowing
                     .OrderBy(o => o.Name)
                     .SelectMany(
                         c => c.RegistryKeys.Where(w => w.Name.Equals("License Borrow"))
                             .Select(s => new {c.Name, s.Value}))
                     .ToList();
-                var data4 = servers
+                var serverBorrowed = servers
                     .OrderBy(o => o.Name)
                     .SelectMany(
                         c => c.Files.Where(w => w.Description.Equals("Get LMUTIL"))
                             .SelectMany(f => f.DecodedContents.Where(w => w.DecodedContentType.Equals("FlexLMUTIL"))
                                 .Select(s => new {c.Name, s.Version, s.Product}))).ToList();
-                var data5 = _computers
+                var clientMentions = _computers
                     .Where(w => w.HasFiles)
                     .SelectMany(c => c.Files.Where(w => w.Description.Equals("FlexLM Log File"))
                         .SelectMany(f => f.DecodedContents.Where(w => w.Type.Equals("FlexLMLogMention"))
                             .Select(s => new {c.Name, Description = s.Description?.Replace("T", " "), s.Serial, s.Product})))
                     .ToList();
-                if (data3.Any() || data4.Any() || data5.Any())
+                if (clientBorrowing.Any() || serverBorrowed.Any() || clientMentions.Any())
                 {
-                    var elh = new ExcelHelper(outputFileName, "ScanWin", "License Borrowing Report",
+                    var excel = new ExcelHelper(outputFileName, "ScanWin", "License Borrowing Report",
                         "License Borrowing Details");
-                    elh.CreateSheet("Server Borrowed", "Server Licenses Borrowed", data4.ToList());
-                    elh.CreateSheet("Client Borrowing", "Client License Borrowing",
-                        data3.ToList());
-                    elh.CreateSheet("Client Mentions", "Client Mentions In License Server Log",
-                        data5.ToList());
-                    elh.Save(null);
+                    excel.CreateSheet("Server Borrowed", "Server Licenses Borrowed", serverBorrowed);
+                    excel.CreateSheet("Client Borrowing", "Client License Borrowing",
+                        clientBorrowing);
+                    excel.CreateSheet("Client Mentions", "Client Mentions In License Server Log",
+                        clientMentions);
+                    excel.Save(null);
                 }
                 else
                 {

@@ -208,7 +208,7 @@ namespace WELVAVEX.Utilities.ScanWin.Data_Store
                     .Where(w => w.DecodedContentType == "SiemensGetCID").OrderBy(o => o.Serial)
                     .Select(s => new { ComputerName = c.Name, s.Serial, s.Type })));
 
-                var kkLicensefileFoundCount = _computers
+                var kkLicenseFiles = _computers
                     .Where(w => w.HasFiles)
                     .OrderBy(o => o.Name)
                     .SelectMany(c => c.Files
@@ -242,7 +242,7 @@ namespace WELVAVEX.Utilities.ScanWin.Data_Store
                 excelHelper.CreateSheet("Uninstalls", "Uninstalls", uninstalls.ToList());
                 excelHelper.CreateSheet("Composite IDs", "Composite IDs", compositeIds.ToList());
                 excelHelper.CreateSheet("TC Consumer Violations", "Teacmcenter Consumer Violations", teamcenterConsumerViolations.ToList());
-                excelHelper.CreateSheet("KK Files", "KK Files", kkLicensefileFoundCount.ToList());
+                excelHelper.CreateSheet("KK Files", "KK Files", kkLicenseFiles.ToList());
                 excelHelper.CreateSheet("DataStore Log", "DataStore Log", dataStoreLog.ToList());
                 excelHelper.Save();
             }

@@ -15,7 +15,7 @@ namespace WELVAVEX.Utilities.ScanWin.Data_Store
 {
     public partial class Reports : IReports
     {
-        private void Report_LD_SoftwareLastUsed(string baseFileName, List<Computer> _computers, DateTime dateMinus90)
+        private void Report_LD_SoftwareLastUsed(string baseFileName, List<Computer> _computers, DateTime lastSeenDate)
         {
             try
             {
@@ -39,7 +39,7 @@ namespace WELVAVEX.Utilities.ScanWin.Data_Store
 
                 var results =
                     _computers
-                    .Where(w => w.Hardware.LastSeenDate > dateMinus90 && w.HasSoftwareLastUsed)
+                    .Where(w => w.Hardware.LastSeenDate > lastSeenDate && w.HasSoftwareLastUsed)
                     .OrderBy(o => o.Name)
                     .SelectMany(c =>
                         c.SoftwareLastUsed
@@ -90,8 +90,8 @@ namespace WELVAVEX.Utilities.ScanWin.Data_Store
                 fileName = baseFileName + "-EXE Data.xml";
 
 
-                var results1 =
-                    _computers.Where(w => w.Hardware.LastSeenDate > dateMinus90 && w.HasSoftwareLastUsed)
+                var exeResults =
+                    _computers.Where(w => w.Hardware.LastSeenDate > lastSeenDate && w.HasSoftwareLastUsed)
                         .OrderBy(o => o.Name)
                         .SelectMany(c =>
                             c.SoftwareLastUsed
@@ -113,14 +113,14 @@ namespace WELVAVEX.Utilities.ScanWin.Data_Store
                             })
                         );
 
-                if (results1 != null && results1.Any())
+                if (exeResults != null && exeResults.Any())
                 {
                     var writer = new ExeWriter();
                     writer.Open(fileName, DATAORIGIN);
 
                     try
                     {
-                        foreach (var result in results1)
+                        foreach (var result in exeResults)
                         {
                             if (result.IsValid())
                                 writer.WriteRecord(result);

@@ -236,7 +236,7 @@ namespace WELVAVEX.Utilities.ScanWin.Data_Store
                         {
                             Computer_Name = v.Name,
                             Parent_Host = host.Name,
-                            CPU_Count = v.vCpuCount > 0 ? v.vCpuCount : (int?)null,
+                            CPU_Count = v.vCpuCount > 0 ? v.vCpuCount : null,
                             Is_Enabled = v.Enabled,
                             Virtualisation_Type = "Microsoft",
                             Is_Virtual = true,
@@ -423,7 +423,7 @@ namespace WELVAVEX.Utilities.ScanWin.Data_Store
             }
         }
 
-        private void Report_PublisherSerialsAndSoftware(string baseFileName, List<Computer> _computers, DateTime dateMinus90)
+        private void Report_PublisherSerialsAndSoftware(string baseFileName, List<Computer> _computers, DateTime lastSeenDate)
         {
             try
             {
@@ -432,7 +432,7 @@ namespace WELVAVEX.Utilities.ScanWin.Data_Store
                 _logger.LogMessage(LogTo.Both, MessageLevel.Important, "WMI_Inventory", "Saving Report: " + dataFile);
 
                 var publishers = GetPublishersFromSerialNumbers();
-                var computers = _computers.Where(w => w.Hardware.LastSeenDate > dateMinus90).OrderBy(o => o.Name);
+                var computers = _computers.Where(w => w.Hardware.LastSeenDate > lastSeenDate).OrderBy(o => o.Name);
 
                 var serials = computers.Where(w => w.SerialNumbers != null).SelectMany
                     (c => c.SerialNumbers.OrderBy(o => o.Publisher).ThenBy(o => o.Product).Select
